@@ -37,7 +37,6 @@ namespace EmvTran
                     if (name == null)
                     {
                         status = -6;
-                        sException = "No tran file in '" + folderName + "'";
                         return;
                     }
                 }
