@@ -112,9 +112,8 @@ namespace TransDAL
 
                 XElement newData = CreateNode(FileName, Version, FileLen, ManufId, Model, FVV, FVVType) ; // Create Node
                 // Removes any earlier record for the same trimmed file name before adding, so each
-                // name has at most one record. The match is case-sensitive, while the lookup below
-                // ignores case.
-                xDoc.Descendants(XML_TITLE_DOWNLOAD_OBJ).Where(a => a.Element(XML_TITLE_FILE_NAME).Value == FileName.Trim()).Remove();
+                // name has at most one record. The match ignores case, as the lookup below does.
+                xDoc.Descendants(XML_TITLE_DOWNLOAD_OBJ).Where(a => a.Element(XML_TITLE_FILE_NAME).Value.Trim().ToUpper() == FileName.Trim().ToUpper()).Remove();
                 xDoc.Element(XML_TITLE_DOWNLOAD_LIST).Add(newData);                                 // Add the new Element data
                 // Saved on every call, so the file on disk always holds the last record written.
                 xDoc.Save(FILE_PATH);                                                   // Save the Download.XML Document
@@ -338,9 +337,9 @@ namespace TransDAL
 
             }
 
-            // When fn is null, fInfo stays null but is never reached, and the null fn fails in the
-            // Trim below.
-            if ((fn != null) && (fInfo.Extension != ""))
+            // When fn is null or not a valid path, fInfo stays null and fn is kept; a null fn fails
+            // in the Trim below.
+            if ((fInfo != null) && (fInfo.Extension != ""))
             {
                 // Replace changes every occurrence of the extension text, not only the one at the
                 // end; for example, "a.bin" becomes "a.tmp".

@@ -50,7 +50,7 @@ namespace TransDAL
             {
                 FileMode FM = FileMode.Open;
                 if (bCreate)
-                    FM = FileMode.OpenOrCreate;
+                    FM = FA == FileAccess.Write ? FileMode.Create : FileMode.OpenOrCreate;
                 else
                     FM = FileMode.Open;
                 negFile = new FileStream(FileName,FM);

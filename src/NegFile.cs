@@ -35,7 +35,7 @@ namespace TransDAL
             {
                 FileMode FM = FileMode.Open;
                 if (bCreate)
-                    FM = FileMode.OpenOrCreate;
+                    FM = FA == FileAccess.Write ? FileMode.Create : FileMode.OpenOrCreate;
                 else
                     FM = FileMode.Open;
                 // The stream opens with the default read/write access; FA only decides whether a
@@ -48,9 +48,7 @@ namespace TransDAL
             }
             catch (Exception ex)
             {
-                // A failure here is not rethrown, so the caller sees no reader or writer and
-                // ReadNextRecord returns null.
-                new ExceptionUIMessage("Open File " + FileName + " Failed with Error: " + ex.Message, "שגיאה בפתיחת קובץ <FN>".Replace("<FN>", FileName) , ex);
+                throw new ExceptionUIMessage("Open File " + FileName + " Failed with Error: " + ex.Message, "שגיאה בפתיחת קובץ <FN>".Replace("<FN>", FileName) , ex);
             }
 
         }

@@ -107,11 +107,10 @@ namespace TransDAL
             FILE_PATH = WD + STATIS_FILE;
             FILE_PATH_TOTAL = WD + TOTAL_FILE;
 
-            // AppSettings returns null for a missing key instead of throwing. The fallback codes
-            // apply only when reading the configuration itself fails.
+            // The fallback codes apply when a key is missing or reading the configuration fails.
             try
             {
-                ShekelCode = ConfigurationManager.AppSettings["ShekelCode"];
+                ShekelCode = ConfigurationManager.AppSettings["ShekelCode"] ?? "376";
             }
             catch
             {
@@ -120,7 +119,7 @@ namespace TransDAL
           
             try
             {
-                DollarCode = ConfigurationManager.AppSettings["DollarCode"];
+                DollarCode = ConfigurationManager.AppSettings["DollarCode"] ?? "840";
             }
             catch
             {
@@ -128,7 +127,7 @@ namespace TransDAL
             }
             try
             {
-                EuroCode = ConfigurationManager.AppSettings["EuroCode"];
+                EuroCode = ConfigurationManager.AppSettings["EuroCode"] ?? "978";
             }
             catch
             {
@@ -157,7 +156,8 @@ namespace TransDAL
             // This reuses the cached document. When called from WriteToStatisInfo it is the same
             // document just loaded from the locked stream, so the removals are part of what gets
             // saved.
-            GetStatisDoc();
+            if (GetStatisDoc() == null)
+                return;
 
             var Statis_obj = m_StatisDoc.Element(XML_TITLE_STATIS_LIST).Descendants(XML_TITLE_STATIS_OBJ);
             // Statis_obj is a lazy query, so Count() and First() see each removal. Entries are
@@ -234,8 +234,8 @@ namespace TransDAL
                 DateTime dt = DateTime.Now;
                 bool saveError = false;
                 // Opening with FileShare.None fails while another process holds the file. The open
-                // is retried every 10 ms for up to one second. If it never succeeds, the code
-                // still goes on to the Total.xml step.
+                // is retried every 10 ms for up to one second. If it never succeeds, the entry
+                // is not saved and false is returned.
                 do
                 {
                     try
@@ -279,6 +279,8 @@ namespace TransDAL
                     if (!saveError)
                         break;
                 } while ((DateTime.Now - dt).TotalMilliseconds < 1000);
+                if (saveError)
+                    return false;
 
                 //--write  only new statis to 'Total.xml' document file
                 xDoc = CreateStatisXML();
@@ -355,6 +357,15 @@ namespace TransDAL
         {
             m_StatisDoc = null;
             XDocument xDoc = GetStatisDoc();
+            // A history that can't be read, or is locked by a writer, gives an empty list and an
+            // error text.
+            if (xDoc == null)
+            {
+                CurrencyList = new List<string>();
+                SolekList = new List<int>();
+                errTran = "שגיאה בקריאה מקובץ <FN>".Replace("<FN>", FILE_PATH);
+                return new List<StatisInfo>();
+            }
 
             // With a session number, only that session is matched and the dates are ignored.
             // Otherwise the upper bound is ToDT plus one day, so a ToDT at midnight still takes in
@@ -664,7 +675,9 @@ namespace TransDAL
                         statisObj.Date = dt;
                         // This is a duplicate run, so there is no trimming and no Total.xml write.
                         // MaxGenStatis 0 therefore has no effect.
-                        WriteToStatisInfo(statisObj, 0, true, out transFilesToDel, out statisXML);
+                        // An entry that can't be saved counts as an error of the run.
+                        if (!WriteToStatisInfo(statisObj, 0, true, out transFilesToDel, out statisXML) && allErrs == "")
+                            allErrs = "ארעו שגיאות במהלך קריאת קבצי tran";
                         //transFilesToDel should be empty cause no max statis limit
                     }
                     else

@@ -19,7 +19,7 @@ namespace TransDAL
         //Internals.
         int LEN_ROW = 24;
         string m_FilePath = "";
-        string m_RetailerNum_s;
+        string m_RetailerNum_s = "";
         /// <summary>
         /// Captured at construction, so the header shows when this object was created, not when
         /// each row was written.
@@ -76,8 +76,9 @@ namespace TransDAL
                     if (!Utils.Utils.FileWrite(m_FilePath + "DUMPALLo.txt", true, transReportData.originalData + sVersionRev, ref err))
                         return false;
                 }
-                catch
+                catch (Exception ex)
                 {
+                    err = ex.Message;
                     return false;
                 }
             }
@@ -118,8 +119,9 @@ namespace TransDAL
                         return false;
      
                 }
-                catch
+                catch (Exception ex)
                 {
+                    err = ex.Message;
                     return false;
                 }
             }

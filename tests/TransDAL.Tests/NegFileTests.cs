@@ -4,6 +4,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using TransModel;
+using Utils;
 using Xunit;
 
 namespace TransDAL.Tests
@@ -28,15 +29,24 @@ namespace TransDAL.Tests
             Assert.Equal(Card2 + "2", neg.ReadNextRecord().FileBuffer);
             Assert.Null(neg.ReadNextRecord());
             neg.CloseFile();
+
+            // a shorter file written over it keeps none of the old records
+            neg = new NegFile(Path.Combine(Dir, "NEG.dat"));
+            neg.OpenFile(true, FileAccess.Write);
+            neg.WriteRecord(new NegInfo((Card2 + "2").ToCharArray()));
+            neg.CloseFile();
+            neg = new NegFile(Path.Combine(Dir, "NEG.dat"));
+            neg.OpenFile(false, FileAccess.Read);
+            Assert.Equal(Card2 + "2", neg.ReadNextRecord().FileBuffer);
+            Assert.Null(neg.ReadNextRecord());
+            neg.CloseFile();
         }
 
         [Fact]
-        public void MissingPlainFileGivesNoReader()
+        public void MissingPlainFileFailsToOpen()
         {
             NegFile neg = new NegFile(Path.Combine(Dir, "NONE.dat"));
-            neg.OpenFile(false, FileAccess.Read);
-            Assert.Null(neg.ReadNextRecord());
-            neg.CloseFile();
+            Assert.Throws<ExceptionUIMessage>(() => neg.OpenFile(false, FileAccess.Read));
             Assert.False(File.Exists(Path.Combine(Dir, "NONE.dat")));
         }
 
@@ -63,6 +73,17 @@ namespace TransDAL.Tests
             Assert.Equal(2, neg.negRecs.Count);
             Assert.True(neg.FindNegCardAndRemove(hash2));
             Assert.False(neg.FindNegCardAndRemove(hash2));
+            Assert.Single(neg.negRecs);
+
+            // and so does a shorter hashed file
+            neg = new HashNegFile(Path.Combine(Dir, "NEGH.dat"));
+            neg.OpenFile(true, FileAccess.Write);
+            neg.WriteRecord(new NegHashInfo(hashed.Take(33).ToArray()));
+            neg.CloseFile();
+            neg = new HashNegFile(Path.Combine(Dir, "NEGH.dat"));
+            neg.OpenFile(false, FileAccess.Read);
+            neg.ReadRecords();
+            neg.CloseFile();
             Assert.Single(neg.negRecs);
         }
     }

@@ -95,6 +95,11 @@ namespace TransDAL.Tests
             Assert.Null(dropped);
             Assert.Equal(new[] { "2", "3", "4" }, Sessions(Path.Combine(Dir, "STATIS.xml")));
             Assert.Equal(new[] { "3" }, Sessions(Path.Combine(Dir, "Total.xml")));
+
+            // a file that another reader keeps open is not saved, and that is told
+            using (new FileStream(Path.Combine(Dir, "STATIS.xml"), FileMode.Open, FileAccess.Read, FileShare.Read))
+                Assert.False(statis.WriteToStatisInfo(new StatisInfo() { Date = new DateTime(2026, 12, 5), SessionNumber = 5 }, 2, false, out dropped, out total));
+            Assert.Equal(new[] { "2", "3", "4" }, Sessions(Path.Combine(Dir, "STATIS.xml")));
         }
 
         [Fact]
@@ -114,7 +119,7 @@ namespace TransDAL.Tests
 
             List<string> currencies = null;
             List<int> soleks = null;
-            string errTran;
+            string errTran = "";
             Func<string, string, int, string, List<StatisInfo>> list = (from, currency, solek, session) =>
                 new StatisXml(Dir).GetStatisByParams(DateTime.Parse(from), new DateTime(2026, 12, 13), currency, out currencies, solek, session, out soleks, Retailer, out errTran);
 
@@ -132,6 +137,15 @@ namespace TransDAL.Tests
             Assert.Equal("0:0/0.00/0/0.00 2:0/0.00/0/0.00 1:1/30.00/0/0.00", Totals(list("2026-12-12", "978", -1, "")));
             Assert.Equal("0:0/0.00/0/0.00 2:1/40.00/1/5.00 1:0/0.00/0/0.00", Totals(list("2026-12-12", "0", 6, "")));
             Assert.Equal(new[] { 6 }, soleks);
+
+            // a history that a writer keeps locked gives no list, and an error
+            using (new FileStream(Path.Combine(Dir, "STATIS.xml"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                Assert.Empty(list("2026-12-12", "0", -1, ""));
+                new StatisXml(Dir).DeleteOldStatis(0, out dropped);
+                Assert.Empty(dropped);
+            }
+            Assert.Contains("STATIS.xml", errTran);
         }
 
         [Fact]
@@ -164,6 +178,11 @@ namespace TransDAL.Tests
             Assert.Equal("ארעו שגיאות במהלך קריאת קבצי tran", err);
             Assert.Equal(new[] { "TRAN2612121000000000.txt", "TRAN2612120900000000.txt", "TRAN2612121100000000.txt" }, called);
             Assert.Equal(new[] { "0" }, Sessions(Path.Combine(Dir, "STATIS.xml")));
+
+            // an entry that can't be saved is an error too
+            using (new FileStream(Path.Combine(Dir, "STATIS.xml"), FileMode.Open, FileAccess.Read, FileShare.Read))
+                Assert.True(new StatisXml(Dir).CreateStatisFromTransFile(new List<string>() { "TRAN2612120900000000.txt" }, Retailer, out err));
+            Assert.Equal("ארעו שגיאות במהלך קריאת קבצי tran", err);
         }
     }
 }
