@@ -210,9 +210,9 @@ namespace TransDAL
                     // them is kept apart.
                     Array.Copy(ComputeHashData(OriginalNegCards.Substring(0, NegInfo.CARD_LEN)), 0, hashNeg,hashStartPosition, HASH_LENGTH);
                     byte category = 0;
-                    // The category is read from position 19, which is the last character of a
-                    // record only if CARD_LEN is 19. A category that is not a digit becomes 0.
-                    byte.TryParse(OriginalNegCards.Substring(19, 1), out category);
+                    // The category is the last character of the record. A category that is not a
+                    // digit becomes 0.
+                    byte.TryParse(OriginalNegCards.Substring(NegInfo.CARD_LEN, 1), out category);
                     hashNeg[hashStartPosition + HASH_LENGTH] = category;
                     // The processed record is removed from the front, so Substring always works
                     // from position 0.

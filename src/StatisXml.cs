@@ -344,7 +344,7 @@ namespace TransDAL
                 return new XDocument(
                     new XDeclaration("1.0", "utf-8", "yes"),
                     new XComment("Create STATIS XML Documnet file = Ashrait EMV"),
-                    new XElement("Statis-history")
+                    new XElement(XML_TITLE_STATIS_LIST)
                 );
             }
             catch 
