@@ -57,11 +57,10 @@ namespace TransDAL
         {
             try
             {
-                XDocument no = new XDocument(
+                return new XDocument(
                     new XDeclaration("1.0", "utf-8", "yes"),
                     new XComment("Create Download XML Documnet file = Ashrait EMV"),
                     new XElement(XML_TITLE_DOWNLOAD_LIST));
-                return no;
             }
             catch
             {
@@ -351,8 +350,7 @@ namespace TransDAL
 
         public string GetReceiveFileName(string fn)
         {
-            string fName = fn;
-            return FILES_DIR + fName;
+            return FILES_DIR + fn;
         }
         
         /// <summary>

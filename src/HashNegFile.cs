@@ -51,8 +51,6 @@ namespace TransDAL
                 FileMode FM = FileMode.Open;
                 if (bCreate)
                     FM = FA == FileAccess.Write ? FileMode.Create : FileMode.OpenOrCreate;
-                else
-                    FM = FileMode.Open;
                 negFile = new FileStream(FileName,FM);
                 if (FA == FileAccess.Read)
                     fReader = new BinaryReader(negFile);
@@ -76,14 +74,12 @@ namespace TransDAL
                 // reset position for fresh reading
                 negFile.Position = 0;
                 negRecs = new List<NegHashInfo>();
-                int i=-1;
                 while (fReader != null)
                 {
                     byte[] data = new byte[HashNegFile.HASH_LENGTH + 1]; // Buffer to read 
                     // Read all Record write in the file and exit
                     if (fReader.Read(data, 0, HashNegFile.HASH_LENGTH + 1) == 0)
                         break;
-                    i++;
                     negRecs.Add(new NegHashInfo(data));
                 }
             }
@@ -178,8 +174,7 @@ namespace TransDAL
                 byte[] original = Encoding.UTF8.GetBytes(sOriginal);
                 using (SHA256Managed sha256 = new SHA256Managed())
                 {
-                    byte[] hash = sha256.ComputeHash(original);
-                    return hash;
+                    return sha256.ComputeHash(original);
                 }
             }
             catch( Exception ex)

@@ -36,8 +36,6 @@ namespace TransDAL
                 FileMode FM = FileMode.Open;
                 if (bCreate)
                     FM = FA == FileAccess.Write ? FileMode.Create : FileMode.OpenOrCreate;
-                else
-                    FM = FileMode.Open;
                 // The stream opens with the default read/write access; FA only decides whether a
                 // reader or a writer is attached to it.
                 negFile = new FileStream(FileName, FM);

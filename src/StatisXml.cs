@@ -222,8 +222,6 @@ namespace TransDAL
             transFiles = null;
             totalXML = "";
 
-            FileStream fs = null;
-            FileStream fsTotal = null;
             XDocument xDoc = null;
             try
             {
@@ -243,7 +241,7 @@ namespace TransDAL
                         if (saveError)
                             Thread.Sleep(10);
 
-                        using (fs = new FileStream(FILE_PATH, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None))
+                        using (FileStream fs = new FileStream(FILE_PATH, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None))
                         {
                             try
                             {
@@ -263,7 +261,7 @@ namespace TransDAL
                                 xDoc.Save(fs);
                                 saveError = false;
                             }
-                            catch (Exception ex)
+                            catch
                             {
                                 // Failures after the file is open, whether parsing or saving,
                                 // return false right away without retrying. Only failures to open
@@ -303,7 +301,7 @@ namespace TransDAL
 
                             // The retry window here is shorter, 300 ms. If it runs out the method
                             // still returns true.
-                            using (fsTotal = new FileStream(FILE_PATH_TOTAL, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None))
+                            using (FileStream fsTotal = new FileStream(FILE_PATH_TOTAL, FileMode.OpenOrCreate, FileAccess.Write, FileShare.None))
                             {
                                 fsTotal.SetLength(0);
                                 xDoc.Save(fsTotal);
@@ -394,11 +392,10 @@ namespace TransDAL
             // at all.
             if (!int.TryParse(SelectedCurrency, out currencyType))
                 currencyType = -1;
-            else if (Convert.ToInt32(SelectedCurrency) > 2)//currency = 0 for all , 1 ils, 2 - Dol, 978 Euro
+            else if (currencyType > 2)//currency = 0 for all , 1 ils, 2 - Dol, 978 Euro
                 currencyType = -1;
 
-            List<StatisInfo> retStatis = new List<StatisInfo>();
-            retStatis = Statis_obj.OrderByDescending(st => Convert.ToDateTime(st.Element(XML_TITLE_STATIS_DATE).Value))
+            List<StatisInfo> retStatis = Statis_obj.OrderByDescending(st => Convert.ToDateTime(st.Element(XML_TITLE_STATIS_DATE).Value))
                             .Select(st => new StatisInfo()
                             {
                                 Date = Convert.ToDateTime(st.Element(XML_TITLE_STATIS_DATE).Value),
@@ -529,7 +526,7 @@ namespace TransDAL
                         {
                             if (!string.IsNullOrEmpty(this.m_logFile))
                                 Utils.Utils.FileWriteToLog(this.m_logFile, "Read tran file" + (string.IsNullOrEmpty(TranFile) ? "" : " '" + TranFile + "'") + " Error, return Code : " + bn.ToString() + " " + objTran.sException);
-                            err = !string.IsNullOrEmpty(objTran.sException) ? objTran.sException : (err = "תקלה, קובץ עסקאות לא תקין");
+                            err = !string.IsNullOrEmpty(objTran.sException) ? objTran.sException : "תקלה, קובץ עסקאות לא תקין";
                             // Codes -17 through -22 set m_isGenralError, and that stops the loop
                             // in CreateStatisFromTransFile.
                             if (bn <= -17 && bn >= -22)

@@ -91,8 +91,7 @@ namespace TransDAL
             err = "";
             lock (FileName)
             {
-                string rowData = txtData;
-                rowData = FixReportRow("", rowData) + Environment.NewLine +
+                string rowData = FixReportRow("", txtData) + Environment.NewLine +
                           "".PadLeft(LEN_ROW, '-') + Environment.NewLine;
 
                 // The header is prepended on every call until a WriteNewReport succeeds. Only
@@ -207,7 +206,6 @@ namespace TransDAL
 
             if (parammClalimInfo != null)
                 CompanyName = parammClalimInfo.terminal_name;
-            else CompanyName = "";
 
             StoreName = FixReportRow(StoreName, CompanyName);
             StoreNumber = FixReportRow(StoreNumber, m_RetailerNum_s);
@@ -239,9 +237,8 @@ namespace TransDAL
 
         private string ReverseHebString(string s)
         {
-            string temp = s;
-            string[] tempArr = temp.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
-            temp = "";
+            string[] tempArr = s.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
+            string temp = "";
             foreach (string word in tempArr)
             {
                 // Widens LEN_ROW for the rest of this object's life whenever a row is longer than
