@@ -80,19 +80,19 @@ namespace TransDAL
         {
             if (string.IsNullOrEmpty(WD))
             {
-                string sWhat;
+                string sWorkingDir;
                 try
                 {
-                    sWhat = ConfigurationManager.AppSettings["WorkingDirectory"];
-                    if (string.IsNullOrEmpty(sWhat))
-                        sWhat = "";
+                    sWorkingDir = ConfigurationManager.AppSettings["WorkingDirectory"];
+                    if (string.IsNullOrEmpty(sWorkingDir))
+                        sWorkingDir = "";
                 }
                 catch
                 {
-                    sWhat = "";
+                    sWorkingDir = "";
                 }
 
-                WD = sWhat;
+                WD = sWorkingDir;
             }
             // A trailing backslash is added so that file names can be appended directly. An empty
             // WD leaves the paths relative to the current directory.
@@ -487,19 +487,19 @@ namespace TransDAL
                 }
 
                 byte[] arrMsg = null;
-                string Err = "";
-                int bn = 0;
+                string readErr = "";
+                int retCode = 0;
                 statisObj = new StatisInfo();
                 int numRec = 0;
                 do
                 {
                     // Reading stops at the first non-zero return or a null message. Each record
                     // adds its amount to the acquirer and currency totals.
-                    bn = objTran.readAndConvert(ref Err, ref arrMsg, ref objISO);
-                    tranStatus = bn;
+                    retCode = objTran.readAndConvert(ref readErr, ref arrMsg, ref objISO);
+                    tranStatus = retCode;
                     try
                     {
-                        if (bn == 0 && arrMsg != null)
+                        if (retCode == 0 && arrMsg != null)
                         {
                             numRec++;
                             statisObj.SetSolek(Convert.ToInt32(objISO.messageSpecs_59.solek.value), objISO.currency_49.value, objISO.tranType_03.value, objISO.transAmount_04.value, objISO.mti_00.value);
@@ -522,14 +522,14 @@ namespace TransDAL
                             }
 
                         }
-                        else if (bn < 0)
+                        else if (retCode < 0)
                         {
                             if (!string.IsNullOrEmpty(this.m_logFile))
-                                Utils.Utils.FileWriteToLog(this.m_logFile, "Read tran file" + (string.IsNullOrEmpty(TranFile) ? "" : " '" + TranFile + "'") + " Error, return Code : " + bn.ToString() + " " + objTran.sException);
+                                Utils.Utils.FileWriteToLog(this.m_logFile, "Read tran file" + (string.IsNullOrEmpty(TranFile) ? "" : " '" + TranFile + "'") + " Error, return Code : " + retCode.ToString() + " " + objTran.sException);
                             err = !string.IsNullOrEmpty(objTran.sException) ? objTran.sException : "תקלה, קובץ עסקאות לא תקין";
                             // Codes -17 through -22 set m_isGenralError, and that stops the loop
                             // in CreateStatisFromTransFile.
-                            if (bn <= -17 && bn >= -22)
+                            if (retCode <= -17 && retCode >= -22)
                                 this.m_isGenralError = true;
                         }
                     }
@@ -543,7 +543,7 @@ namespace TransDAL
                         err = sMsg;
                     }
                 }
-                while (bn == 0 && arrMsg != null);
+                while (retCode == 0 && arrMsg != null);
                 
                 // For the list view, any read error is replaced by a single generic message.
                 if (bNodeForList)

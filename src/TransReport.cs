@@ -105,16 +105,16 @@ namespace TransDAL
 
                     // The reversed copy feeds only the "o" files. The plain rowData goes to the
                     // others.
-                    string temp = ReverseHebString(rowData);
-                    m_DumpDataRev += temp;
+                    string rowDataRev = ReverseHebString(rowData);
+                    m_DumpDataRev += rowDataRev;
 
                     if (!bDuplicateRun && !Utils.Utils.FileWrite(m_FilePath + FileName, true, rowData, ref err))
                         return false;
                     if (!Utils.Utils.FileWrite(m_FilePath + "DUMPALL.txt", true, rowData, ref err))
                         return false;
-                    if (!bDuplicateRun && !Utils.Utils.FileWrite(m_FilePath + "DUMPo.txt", true, temp, ref err))
+                    if (!bDuplicateRun && !Utils.Utils.FileWrite(m_FilePath + "DUMPo.txt", true, rowDataRev, ref err))
                         return false;
-                    if (!Utils.Utils.FileWrite(m_FilePath + "DUMPALLo.txt", true, temp, ref err))
+                    if (!Utils.Utils.FileWrite(m_FilePath + "DUMPALLo.txt", true, rowDataRev, ref err))
                         return false;
      
                 }
@@ -237,20 +237,20 @@ namespace TransDAL
 
         private string ReverseHebString(string s)
         {
-            string[] tempArr = s.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
-            string temp = "";
-            foreach (string word in tempArr)
+            string[] rows = s.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
+            string result = "";
+            foreach (string row in rows)
             {
                 // Widens LEN_ROW for the rest of this object's life whenever a row is longer than
                 // it. Later FixReportRow calls and dash separators then use the wider width.
-                if (word.Length > LEN_ROW)
-                    LEN_ROW = word.Length;
+                if (row.Length > LEN_ROW)
+                    LEN_ROW = row.Length;
                 // Empty segments are dropped. The trailing NewLine split yields one, so each kept
                 // row ends with exactly one NewLine.
-                if (word.Length > 0)
-                    temp += Helper.IsContainDigitsHebReversConverter(word) + Environment.NewLine;
+                if (row.Length > 0)
+                    result += Helper.IsContainDigitsHebReversConverter(row) + Environment.NewLine;
             }
-            return temp;
+            return result;
         }
     }
 }
